@@ -202,11 +202,10 @@ namespace KNmParreServer
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
-            object[] valores = Valores(Params);
+            string sql = CommandText != "" ? CommandText : Select(ProviderName);
+            object[] valores = CommandText != "" ? Valores(Params) : new object[0];
             int recs = 0;
-            object res = Proveer(conexion => CommandText != ""
-                ? Paquete(Comando(conexion, CommandText, valores), ProviderName, Count, out recs)
-                : Paquete(Comando(conexion, Select(ProviderName), new object[0]), ProviderName, Count, out recs));
+            object res = Proveer(conexion => Paquete(Comando(conexion, sql, valores), ProviderName, Count, out recs));
             RecsOut = recs;
             return res;
         }
