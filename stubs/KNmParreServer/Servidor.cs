@@ -81,7 +81,7 @@ namespace KNmParreServer
             }
         }
 
-        static SqliteCommand Comando(SqliteConnection conexion, string sql, IEnumerable<object> valores)
+        static SqliteCommand Comando(SqliteConnection conexion, string sql, params object[] valores)
         {
             var comando = new SqliteCommand(sql, conexion);
             foreach (object valor in valores)
@@ -113,7 +113,7 @@ namespace KNmParreServer
 
         static string[] Columnas(SqliteConnection conexion, string tabla)
         {
-            using (var lector = Comando(conexion, Select(tabla), new object[0]).ExecuteReader(CommandBehavior.SchemaOnly))
+            using (var lector = Comando(conexion, Select(tabla)).ExecuteReader(CommandBehavior.SchemaOnly))
             {
                 return Enumerable.Range(0, lector.FieldCount).Select(lector.GetName).ToArray();
             }
@@ -163,7 +163,7 @@ namespace KNmParreServer
             {
                 var filas = new List<object>();
                 using (var conexion = Conectar())
-                using (var lector = Comando(conexion, (string)pDataIN[0], pDataIN.Skip(1)).ExecuteReader())
+                using (var lector = Comando(conexion, (string)pDataIN[0], pDataIN.Skip(1).ToArray()).ExecuteReader())
                 {
                     while (lector.Read())
                     {
@@ -189,7 +189,7 @@ namespace KNmParreServer
             return Proveer(conexion =>
             {
                 var nombres = new List<string>();
-                using (var lector = Comando(conexion, "SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", new object[0]).ExecuteReader())
+                using (var lector = Comando(conexion, "SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name").ExecuteReader())
                 {
                     while (lector.Read())
                     {
@@ -242,7 +242,7 @@ namespace KNmParreServer
         {
             int recs;
             return Proveer(conexion => Paquete(Comando(conexion,
-                Select(ProviderName) + " WHERE " + Nombre(Columnas(conexion, ProviderName)[0]) + " = ?", new[] { Row }),
+                Select(ProviderName) + " WHERE " + Nombre(Columnas(conexion, ProviderName)[0]) + " = ?", Row),
                 ProviderName, -1, out recs));
         }
 
