@@ -72,8 +72,9 @@ namespace KNmParreBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new wrapper replaces the channel. The previous channel is neither closed nor
-            // aborted here.
+            // A new wrapper replaces the channel, once the previous one is released as Dispose
+            // does.
+            Dispose();
             var shootr = new ServiceWrapper<ServiceReference.IKNmParreWCF>(valueA, valueB);
             com = shootr.Channel;
         }
