@@ -75,8 +75,7 @@ namespace KNmParreBD
             // A new wrapper replaces the channel, once the previous one is released as Dispose
             // does.
             Dispose();
-            var shootr = new ServiceWrapper<ServiceReference.IKNmParreWCF>(valueA, valueB);
-            com = shootr.Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmParreWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
