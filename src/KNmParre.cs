@@ -436,8 +436,7 @@ namespace KNmParreBD
         {
             try
             {
-                DateTime pDataOUT = com.BuscarFechaServidor();
-                return pDataOUT;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -513,8 +512,7 @@ namespace KNmParreBD
             try
             {
                 object[] pData = (object[])pDataIN;
-                int result = com.GenerarRMT(pData);
-                return result;
+                return com.GenerarRMT(pData);
             }
             catch (FaultException ex)
             {
