@@ -82,7 +82,7 @@ namespace KNmParreBD
         {
         }
 
-        #region Maincalculo
+        #region Midas
         /// <summary>
         /// ApplyUpdates method for Midas (Data Snap)
         /// </summary>
